@@ -14,6 +14,7 @@ using LudeonTK;
 using RimWorld;
 using Verse;
 using Verse.AI;
+using Zalvilor.CritHit.Core;
 
 namespace Zalvilor.CritHit
 {
