@@ -150,10 +150,10 @@ namespace Zalvilor.CritHit
                 return;
             // Tries three vanilla ranged weapons in order. GetNamed with false returns null for a
             // missing def instead of logging an error, so the chain moves on to the next name.
-            ThingDef staticDef = DefDatabase<ThingDef>.GetNamed("Bow_Short", false)
+            ThingDef weaponDef = DefDatabase<ThingDef>.GetNamed("Bow_Short", false)
                 ?? DefDatabase<ThingDef>.GetNamed("Bow_Recurve", false)
                 ?? DefDatabase<ThingDef>.GetNamed("Gun_BoltActionRifle", false);
-            if (staticDef == null)
+            if (weaponDef == null)
             {
                 MyLog.Warning("Test: no ranged weapon def");
                 return;
@@ -169,12 +169,12 @@ namespace Zalvilor.CritHit
             player.equipment.DestroyAllEquipment(DestroyMode.Vanish);
             // Stuff is picked only for weapons made from a material; MakeThing receives null
             // otherwise.
-            ThingDef stuff = staticDef.MadeFromStuff ? GenStuff.RandomStuffFor(staticDef) : null;
-            ThingWithComps weapon = (ThingWithComps)ThingMaker.MakeThing(staticDef, stuff);
+            ThingDef stuff = weaponDef.MadeFromStuff ? GenStuff.RandomStuffFor(weaponDef) : null;
+            ThingWithComps weapon = (ThingWithComps)ThingMaker.MakeThing(weaponDef, stuff);
             player.equipment.AddEquipment(weapon);
             // The projectile comes from the weapon's first verb. A def with no verbs gives null
             // and the test stops with a warning.
-            VerbProperties verb = staticDef.Verbs?.Count > 0 ? staticDef.Verbs[0] : null;
+            VerbProperties verb = weaponDef.Verbs?.Count > 0 ? weaponDef.Verbs[0] : null;
             ThingDef projectileDef = verb?.defaultProjectile;
             if (projectileDef == null)
             {
@@ -196,7 +196,7 @@ namespace Zalvilor.CritHit
                 // Stored only after a successful launch, so an early return above leaves the
                 // previous defender in place.
                 _lastRangedDefender = defender;
-                MyLog.Message($"[TEST](ranged setup) called => attacker: {player.LabelShort}, weapon: {staticDef.defName}, projectile: {projectileDef.defName}, hpBefore: {hpBefore:P2}");
+                MyLog.Message($"[TEST](ranged setup) called => attacker: {player.LabelShort}, weapon: {weaponDef.defName}, projectile: {projectileDef.defName}, hpBefore: {hpBefore:P2}");
             }
         }
 
