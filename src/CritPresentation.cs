@@ -4,7 +4,6 @@
  * the defender, or from the attacker if the defender has none. Nothing plays without a map.
  */
 using RimWorld;
-using Zalvilor.CritHit;
 using UnityEngine;
 using Verse;
 using Verse.Sound;
@@ -28,8 +27,8 @@ namespace Zalvilor.CritHit
 			if (s.showCritSound)
 			{
 				// Try specific def first, fallback to existing
-				var def = DefDatabase<Verse.SoundDef>.GetNamed("Zalvilor_CritHit_Sound_Critical", false)
-				           ?? DefDatabase<Verse.SoundDef>.GetNamed("MeleeHit_Big", false);
+				var def = DefDatabase<SoundDef>.GetNamed("Zalvilor_CritHit_Sound_Critical", false)
+				           ?? DefDatabase<SoundDef>.GetNamed("MeleeHit_Big", false);
 				// Both lookups pass false, so a missing def returns null instead of an error. If
 				// neither def exists, no sound plays.
 				if (def != null)
