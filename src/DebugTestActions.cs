@@ -508,7 +508,7 @@ namespace Zalvilor.CritHit
         }
 
         /// <summary>
-        /// Same shape as RunKindRangedCrit's melee counterpart, but the attacker stands farther off
+        /// Same shape as RunKindMeleeCrit, but the attacker stands farther off
         /// and the actual launch is left to the helper.
         /// </summary>
         private static void RunKindRangedCrit(string kindLabel, string[] attackerKindCandidates)
